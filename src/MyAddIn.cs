@@ -29,6 +29,13 @@ namespace SolidEdgeAddIn
         // pour éviter que l'AddIn ne soit appelé plusieurs fois
         private static bool lexipLance = false;
 
+        public override void OnConnection(SolidEdgeFramework.Application application, SolidEdgeFramework.SeConnectMode ConnectMode, SolidEdgeFramework.AddIn AddInInstance)
+        {
+            app = application;
+            addin = AddInInstance;
+            ((ISEApplicationEvents_Event)app.ApplicationEvents).AfterWindowActivate += new ISEApplicationEvents_AfterWindowActivateEventHandler(ApplicationEvents_AfterWindowActivate);
+        }
+
         /// <summary>
         /// Left empty; the timer starts from window activation instead.
         /// </summary>
