@@ -21,10 +21,11 @@ public sealed class Lcp : IDisposable
 
 public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
 {
-    static readonly double[] Eye = { 1, 2, 10 }, Target = { 1, 2, 0 }, Up = { 0, 1, 0 };
     readonly Lcp lcp;
     SolidEdgeFramework.Application app;
     View view;
+    double[] eye, target, up;
+    double scale;
     MyAddIn addIn;
 
     public DeviceTests(Lcp lcp)
@@ -37,6 +38,10 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
     {
         app = Program.CreateHost(documentType, environment);
         view = ((Window)app.ActiveWindow).View;
+        eye = view.Eye;
+        target = view.Target;
+        up = view.Up;
+        scale = view.Scale;
         addIn = Program.Connect(app);
         app.RaiseAfterWindowActivate(app.ActiveWindow);
         app.RaiseAfterWindowActivate(app.ActiveWindow);
@@ -72,9 +77,9 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
 
     void AssertCameraUnmoved()
     {
-        Assert.Equal(Eye, view.Eye);
-        Assert.Equal(Target, view.Target);
-        Assert.Equal(Up, view.Up);
+        Assert.Equal(eye, view.Eye);
+        Assert.Equal(target, view.Target);
+        Assert.Equal(up, view.Up);
     }
 
     [Fact]
@@ -90,10 +95,10 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
     {
         Start();
         Feed("0 0 0 1000 2000 3000 1 0");
-        Assert.True(Pump(() => view.Eye[2] < 9.9));
+        Assert.True(Pump(() => view.Eye[2] < eye[2] - 0.1));
         Assert.True(view.Dynamics);
-        Assert.Equal(Math.Sqrt(105), addIn.LengthVector(view.Eye[0], view.Eye[1], view.Eye[2]), 9);
-        Assert.Equal(1, view.Scale);
+        Assert.Equal(addIn.LengthVector(eye[0], eye[1], eye[2]), addIn.LengthVector(view.Eye[0], view.Eye[1], view.Eye[2]), 9);
+        Assert.Equal(scale, view.Scale);
         Feed("0 0 0 0 0 0 1 0");
         Assert.True(Pump(() => !view.Dynamics));
         Assert.Equal(1, view.Updates);
@@ -106,9 +111,9 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
     {
         Start(documentType, environment);
         Feed("1000 0 0 1000 2000 3000 1 0");
-        Assert.True(Pump(() => view.Scale > 1.02));
-        int ticks = (int)Math.Round(Math.Log(view.Scale) / Math.Log(1.005));
-        Assert.Equal(Math.Pow(1.005, ticks), view.Scale, 12);
+        Assert.True(Pump(() => view.Scale > scale * 1.02));
+        int ticks = (int)Math.Round(Math.Log(view.Scale / scale) / Math.Log(1.005));
+        Assert.Equal(scale * Math.Pow(1.005, ticks), view.Scale, 12);
         AssertCameraUnmoved();
     }
 
@@ -122,7 +127,7 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
         Feed("1000 0 0 1000 2000 3000 1 0");
         Pump(() => false, 300);
         AssertCameraUnmoved();
-        Assert.Equal(1, view.Scale);
+        Assert.Equal(scale, view.Scale);
     }
 
     [Fact]
@@ -133,6 +138,6 @@ public sealed class DeviceTests : IClassFixture<Lcp>, IDisposable
         Feed("1000 0 0 1000 2000 3000 1 0");
         Pump(() => false, 300);
         AssertCameraUnmoved();
-        Assert.Equal(1, view.Scale);
+        Assert.Equal(scale, view.Scale);
     }
 }
