@@ -1,5 +1,5 @@
 // Stand-in for the community add-in base class: the host's three connection calls, and a registration
-// written to the registry (under ~/.mono/registry on Mono) as the host would read it.
+// written to the registry (Mono keeps it in files: ~/.mono/registry, or /etc/mono/registry as root).
 using System;
 using Microsoft.Win32;
 using SolidEdgeFramework;
