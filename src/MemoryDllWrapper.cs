@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -69,10 +70,21 @@ namespace SolidEdgeAddIn
                 // "lcp" instances the earliest match wins.
                 for (int i = 0; i < processes.Length && pDll == IntPtr.Zero; i++)
                 {
-                    // MainModule can throw for processes of another bitness or privilege; only
-                    // DllNotFoundException is caught here, so other errors escape to the caller.
-                    var path = Path.GetDirectoryName(processes[i].MainModule.FileName);
+                    string path;
+                    try
+                    {
+                        path = Path.GetDirectoryName(processes[i].MainModule.FileName);
+                    }
+                    catch (Win32Exception)
+                    {
+                        // A process of another user, privilege level or bitness is skipped.
+                        continue;
+                    }
                     pDll = LoadLibrary(Path.Combine(path, "Lexip.SharedMemory.dll"));
+                }
+                foreach (Process process in processes)
+                {
+                    process.Dispose();
                 }
                 if (pDll == IntPtr.Zero)
                 {

@@ -106,7 +106,12 @@ namespace SolidEdgeAddIn
         public void MouseTreatment(object sender, EventArgs e)
         {
             //First check that Lexip software is initialized
-            if (Process.GetProcessesByName("lcp").Length == 0)
+            Process[] lcpProcesses = Process.GetProcessesByName("lcp");
+            foreach (Process process in lcpProcesses)
+            {
+                process.Dispose();
+            }
+            if (lcpProcesses.Length == 0)
             {
                 // MessageBox.Show blocks, but further ticks can still fire inside its message
                 // loop, so the flag is set before showing it.
@@ -232,8 +237,9 @@ namespace SolidEdgeAddIn
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Trace.WriteLine(ex);
             }
         }
 
