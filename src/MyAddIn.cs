@@ -183,7 +183,7 @@ namespace SolidEdgeAddIn
                         double SAx, SAy, SAz;
                         double vue_x, vue_y, vue_z;
                         double ux, uy, uz;
-                        double vtoCam_xC_SV;
+                        double scale;
                         double SA_par_rapport_au_centre_x = 0.0;
                         double SA_par_rapport_au_centre_y = 0.0;
                         double SA_par_rapport_au_centre_z = 0.0;
@@ -191,7 +191,7 @@ namespace SolidEdgeAddIn
 
                         // Returns eye position, target, up vector, the vertical flag and the scale
                         // passed through to zoom.
-                        Wnd.View.GetCamera(out SAx, out SAy, out SAz, out vue_x, out vue_y, out vue_z, out ux, out uy, out uz, out vertical, out vtoCam_xC_SV);
+                        Wnd.View.GetCamera(out SAx, out SAy, out SAz, out vue_x, out vue_y, out vue_z, out ux, out uy, out uz, out vertical, out scale);
 
                         if (activeMouse)
                         {
@@ -229,10 +229,10 @@ namespace SolidEdgeAddIn
                             if (translate)
                             {
                                 //Calcul du zoom
-                                ZoomView(ref vtoCam_xC_SV, mtx);
+                                ZoomView(ref scale, mtx);
                             }
                             //Apply change
-                            Wnd.View.SetCamera(SAx, SAy, SAz, vue_x, vue_y, vue_z, ux, uy, uz, vertical, vtoCam_xC_SV);
+                            Wnd.View.SetCamera(SAx, SAy, SAz, vue_x, vue_y, vue_z, ux, uy, uz, vertical, scale);
                         }
                     }
                 }
@@ -366,13 +366,13 @@ namespace SolidEdgeAddIn
         }
 
         /// <summary>
-        /// Example: mtz 1000 gives a factor 1 + 0.005 = 1.005 per tick; a reading below -200000
+        /// Example: mtx 1000 gives a factor 1 + 0.005 = 1.005 per tick; a reading below -200000
         /// would flip the sign, beyond the range of a short.
         /// </summary>
-        public void ZoomView(ref double SA, double mtz)
+        public void ZoomView(ref double scale, double mtx)
         {
             //Zoom avant/arrière
-            SA = SA * (1 + mtz * Constants.SENSI_ZOOM);
+            scale = scale * (1 + mtx * Constants.SENSI_ZOOM);
         }
 
         [ComRegisterFunction]
