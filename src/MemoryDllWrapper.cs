@@ -111,7 +111,8 @@ namespace SolidEdgeAddIn
             // then throws, so every getter depends on the export name being exact.
             IntPtr pAddressOfFunctionToCall = GetProcAddress(pDll, "get_Tx");
             GetTxFunction getTx = (GetTxFunction)Marshal.GetDelegateForFunctionPointer(
-                                    pAddressOfFunctionToCall, typeof(GetTxFunction)); return getTx();
+                                    pAddressOfFunctionToCall, typeof(GetTxFunction));
+            return getTx();
         }
 
         public static short GetTy()
@@ -136,14 +137,16 @@ namespace SolidEdgeAddIn
         {
             IntPtr pAddressOfFunctionToCall = GetProcAddress(pDll, "get_Rx");
             GetRxFunction getRx = (GetRxFunction)Marshal.GetDelegateForFunctionPointer(
-                                    pAddressOfFunctionToCall, typeof(GetRxFunction)); return getRx();
+                                    pAddressOfFunctionToCall, typeof(GetRxFunction));
+            return getRx();
         }
 
         public static short GetRy()
         {
             IntPtr pAddressOfFunctionToCall = GetProcAddress(pDll, "get_Ry");
             GetRyFunction getRy = (GetRyFunction)Marshal.GetDelegateForFunctionPointer(
-                                    pAddressOfFunctionToCall, typeof(GetRyFunction)); return getRy();
+                                    pAddressOfFunctionToCall, typeof(GetRyFunction));
+            return getRy();
         }
 
         public static short GetRz()
